@@ -15,7 +15,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal bool destroyed;
-        public string name;
+        public virtual string name { get; set; }
 
         // As in Unity, a destroyed object compares equal to null.
         public static bool operator ==(Object a, Object b) => ReferenceEquals(Live(a), Live(b));
@@ -192,6 +192,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
+        public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
