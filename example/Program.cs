@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-internal static class Program
+public static class Program
 {
     private const float Frame = 1f / 30f;
 
@@ -103,7 +103,7 @@ internal static class Program
     }
 
     // Asset objects: inactive, and kept across scene loads.
-    private static GameObject Prefab(string name)
+    public static GameObject Prefab(string name)
     {
         var root = new GameObject(name);
         root.SetActive(false);
@@ -111,7 +111,7 @@ internal static class Program
         return root;
     }
 
-    private static Transform Child(GameObject parent, string name, Vector3 position)
+    public static Transform Child(GameObject parent, string name, Vector3 position)
     {
         Transform child = new GameObject(name).transform;
         child.SetParent(parent.transform, false);

@@ -441,8 +441,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class DefaultExecutionOrderAttribute : Attribute
     {
-        public DefaultExecutionOrderAttribute(int order) { this.order = order; }
-        public int order { get; }
+        public DefaultExecutionOrderAttribute(int order) { }
     }
 }
 

@@ -54,7 +54,7 @@ public class JobTests
             Assert.Equal(1, world.Count(waiting));
             world.Step(5.5f);
             Assert.Equal(2, world.Count(waiting));
-            world.CamSets().transform.position = new Vector3(7f, 0f, 0f);
+            World.CamSets().transform.position = new Vector3(7f, 0f, 0f);
             world.Step(.6f);
             world.Step(.6f);
             Assert.Equal(1, world.Count("CamSets enabled in NewEngland"));
@@ -74,7 +74,7 @@ public class JobTests
     {
         using (var world = new World())
         {
-            IM.OD["CamSets"] = new FVRObject { Prefab = world.Prefab("Broken") };
+            IM.OD["CamSets"] = new FVRObject { Prefab = Program.Prefab("Broken") };
             world.Press();
             world.Step();
             world.Step();
@@ -82,7 +82,7 @@ public class JobTests
             Assert.Equal("Track cameras: OFF", World.ButtonText);
             Assert.Null(World.Rig);
 
-            world.CamSets();
+            World.CamSets();
             world.On();
             SceneManager.LoadScene("Other");
             world.Step(.6f);
@@ -98,7 +98,7 @@ public class JobTests
     {
         using (var world = new World())
         {
-            world.CamSets();
+            World.CamSets();
             CamSetsController rig = world.On();
             world.Drive(45f, 3f);
             Assert.Equal(45f, rig.progressDistance, 3);
@@ -111,7 +111,7 @@ public class JobTests
     {
         using (var world = new World())
         {
-            world.CamSets();
+            World.CamSets();
             CamSetsController rig = world.On();
             ControlOptions controls = GM.Options.ControlOptions;
             Assert.Equal(CameraMode.SpawnedObject, controls.CamMode);
@@ -132,10 +132,10 @@ public class JobTests
         using (var world = new World(camcorder: false))
         {
             GM.Options.SpectatorCamera = new SpectatorCameraOptions();
-            world.CamSets();
+            World.CamSets();
             world.On();
             Assert.Contains("[CamSets] Waiting for native H3VR Camcorder", world.Log);
-            IM.OD["cc"] = new FVRObject { DisplayName = "Camcorder", Prefab = world.Camcorder() };
+            IM.OD["cc"] = new FVRObject { DisplayName = "Camcorder", Prefab = World.Camcorder() };
             world.Step(1.1f);
             Assert.Equal(CameraMode.SpawnedObject, GM.Options.SpectatorCamera.CurrentSettings.CameraMode);
             Assert.Equal(0f, GM.Options.SpectatorCamera.CurrentSettings.CameraSmoothingAngular);
@@ -148,7 +148,7 @@ public class JobTests
     {
         using (var world = new World())
         {
-            world.CamSets();
+            World.CamSets();
             CamSetsController rig = world.On();
             Transform spectator = world.Settings.SpectatorCamera.transform;
             Assert.Equal(0, rig.activeShot);
@@ -170,7 +170,7 @@ public class JobTests
     {
         using (var world = new World())
         {
-            world.CamSets();
+            World.CamSets();
             CamSetsController rig = world.On();
             Transform spectator = world.Settings.SpectatorCamera.transform;
             world.DriveAlong(10, 100);
@@ -193,7 +193,7 @@ public class JobTests
     {
         using (var world = new World())
         {
-            world.CamSets();
+            World.CamSets();
             CamSetsController rig = world.On();
             Camera spectator = world.Settings.SpectatorCamera;
             Assert.Equal(22.62f, rig.currentFieldOfView, 2);
@@ -214,7 +214,7 @@ public class JobTests
     {
         using (var world = new World())
         {
-            world.CamSets().distanceFraming = false;
+            World.CamSets().distanceFraming = false;
             world.Head.position = new Vector3(-45f, 0f, 0f);
             CamSetsController rig = world.On();
             Assert.Equal(40f, rig.currentFieldOfView);
@@ -234,7 +234,7 @@ public class JobTests
     {
         using (var world = new World())
         {
-            world.CamSets();
+            World.CamSets();
             world.On();
             world.Press();
             world.Step();
@@ -252,7 +252,7 @@ public class JobTests
     {
         using (var world = new World())
         {
-            world.CamSets();
+            World.CamSets();
             world.On();
             world.Settings.SetCamObjectPoint(world.PlayerPoint);
             world.Press();
@@ -267,8 +267,8 @@ public class JobTests
     {
         using (var world = new World())
         {
-            world.CamSets();
-            world.Intro();
+            World.CamSets();
+            World.Intro();
             world.On();
             world.DriveAlong(10, 90);
             Assert.Null(Object.FindObjectOfType<RawImage>());
@@ -289,7 +289,7 @@ public class JobTests
         using (var world = new World())
         {
             const string crossed = "[Warning] [CamSets] Missing FVRObject ItemID: Intro";
-            world.CamSets();
+            World.CamSets();
             world.On();
             world.DriveAlong(10, 90);
             world.Drive(160f);
@@ -354,7 +354,7 @@ public class JobTests
     {
         using (var world = new World())
         {
-            CamSetsController prefab = world.CamSets();
+            CamSetsController prefab = World.CamSets();
             prefab.transform.position = new Vector3(5f, 0f, 0f);
             typeof(CamSetsController).GetMethod("OnDrawGizmosSelected", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(prefab, null);
             Assert.Contains("wire sphere (25.0, 0.0, 120.0)", world.Log);

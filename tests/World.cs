@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DalbeTia.DR_NewEngland_CameraSets;
@@ -10,6 +9,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Program;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -21,7 +21,6 @@ public sealed class World : IDisposable
 {
     private readonly StringWriter console = new StringWriter();
     private readonly TextWriter previousOut = Console.Out;
-    private readonly List<GameObject> prefabs = new List<GameObject>();
     public readonly Transform Head, PlayerPoint;
     public readonly FVRSceneSettings Settings;
     public readonly DR_NewEngland_CameraSetsPlugin Plugin;
@@ -79,25 +78,8 @@ public sealed class World : IDisposable
         return Rig;
     }
 
-    public GameObject Prefab(string name)
-    {
-        var root = new GameObject(name);
-        root.SetActive(false);
-        UnityEngine.Object.DontDestroyOnLoad(root);
-        prefabs.Add(root);
-        return root;
-    }
-
-    public static Transform Child(GameObject parent, string name, Vector3 position)
-    {
-        Transform child = new GameObject(name).transform;
-        child.SetParent(parent.transform, false);
-        child.localPosition = position;
-        return child;
-    }
-
     // The native Camcorder: scaled, its CamPoint off the origin and turned.
-    public GameObject Camcorder()
+    public static GameObject Camcorder()
     {
         GameObject root = Prefab("Camcorder");
         root.transform.localScale = new Vector3(2f, 2f, 2f);
@@ -110,7 +92,7 @@ public sealed class World : IDisposable
     }
 
     // The bundle's CamSets item; the returned prefab controller can be changed before the rig is placed.
-    public CamSetsController CamSets()
+    public static CamSetsController CamSets()
     {
         GameObject root = Prefab("CamSets");
         var controller = root.AddComponent<CamSetsController>();
@@ -136,7 +118,7 @@ public sealed class World : IDisposable
         return controller;
     }
 
-    public void Intro()
+    public static void Intro()
     {
         GameObject root = Prefab("Intro");
         root.AddComponent<RawImage>();
@@ -149,7 +131,6 @@ public sealed class World : IDisposable
     public void Dispose()
     {
         UnityEngine.Object.Destroy(Plugin.gameObject);
-        foreach (GameObject prefab in prefabs) UnityEngine.Object.Destroy(prefab);
         Console.SetOut(previousOut);
     }
 }
