@@ -54,6 +54,9 @@ public class JobTests
             Assert.Equal(1, world.Count(waiting));
             world.Step(5.5f);
             Assert.Equal(2, world.Count(waiting));
+            IM.OD["CamSets"] = new FVRObject();
+            world.Step(10.5f);
+            Assert.Contains("Waiting for CamSets FVRObject prefab.", world.Log);
             World.CamSets().transform.position = new Vector3(7f, 0f, 0f);
             world.Step(.6f);
             world.Step(.6f);
