@@ -102,11 +102,10 @@ public static class Program
         Console.WriteLine("Wrist menu: " + string.Join(", ", WristMenuAPI.Buttons.Select(each => "\"" + each.Text + "\"")));
     }
 
-    // Asset objects: inactive, and kept across scene loads.
+    // Asset objects: active, as prefabs are, and kept across scene loads.
     public static GameObject Prefab(string name)
     {
-        var root = new GameObject(name);
-        root.SetActive(false);
+        var root = new GameObject(name) { asset = true };
         Object.DontDestroyOnLoad(root);
         return root;
     }

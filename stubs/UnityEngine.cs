@@ -124,6 +124,9 @@ namespace UnityEngine
         internal SceneRecord home = SceneManager.active;
         public Transform transform { get; }
         public bool activeSelf { get; internal set; } = true;
+        /// <summary>[host] An asset, as a loaded bundle holds it: active or not, it never wakes or
+        /// runs, and is only copied.</summary>
+        public bool asset { get; set; }
 
         /// <summary>[host] A new active root object in the active scene.</summary>
         public GameObject(string name)
@@ -134,7 +137,7 @@ namespace UnityEngine
             all.Add(this);
         }
 
-        internal bool activeInHierarchy => !destroyed && activeSelf &&
+        internal bool activeInHierarchy => !destroyed && activeSelf && !asset &&
             (transform.parentTransform == null || transform.parentTransform.gameObject.activeInHierarchy);
 
         public Scene scene
