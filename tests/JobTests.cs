@@ -57,12 +57,16 @@ public class JobTests
             IM.OD["CamSets"] = new FVRObject();
             world.Step(10.5f);
             Assert.Contains("Waiting for CamSets FVRObject prefab.", world.Log);
-            World.CamSets().transform.position = new Vector3(7f, 0f, 0f);
+            CamSetsController prefab = World.CamSets();
+            prefab.transform.position = new Vector3(7f, 0f, 0f);
+            prefab.forceWorldOrigin = false;
+            prefab.gameObject.AddComponent<WakeProbe>();
             world.Step(.6f);
             world.Step(.6f);
             Assert.Equal(1, world.Count("CamSets enabled in NewEngland"));
             Assert.Equal("NewEngland", World.Rig.gameObject.scene.name);
             World.Near(Vector3.zero, World.Rig.transform.position);
+            Assert.Equal("Awake (0.0, 0.0, 0.0) OnEnable ", World.Rig.GetComponent<WakeProbe>().seen);
             world.Press();
             world.Step();
             Assert.Null(World.Rig);

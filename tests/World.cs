@@ -134,3 +134,11 @@ public sealed class World : IDisposable
         Console.SetOut(previousOut);
     }
 }
+
+// Records how the rig's behaviours start: the position at Awake, and each OnEnable.
+public sealed class WakeProbe : MonoBehaviour
+{
+    public string seen = "";
+    void Awake() => seen += "Awake " + transform.position + " ";
+    void OnEnable() => seen += "OnEnable ";
+}

@@ -106,7 +106,12 @@ namespace DalbeTia.DR_NewEngland_CameraSets
                 if (source.GetComponent<EvvoRo.CamSetsController>() == null)
                     throw new InvalidOperationException("CamSets FVRObject must reference the CamSets prefab with CamSetsController.");
 
-                created = Instantiate(source);
+                // Copied from the prefab made inactive for the moment, so that the copy does not
+                // wake at once in the active scene.
+                bool sourceActive = source.activeSelf;
+                source.SetActive(false);
+                try { created = Instantiate(source); }
+                finally { source.SetActive(sourceActive); }
                 created.name = "CamSets";
                 // Kept inactive while it is moved and reset so that Awake and OnEnable run in the
                 // target scene at the world origin.
