@@ -217,11 +217,11 @@ namespace EvvoRo
                     shot.flightSamples[firstSample], shot.flightSamples[firstSample + 1], sample - firstSample));
             }
             lastProgress = progressDistance;
-            Vector3 lookTarget = target.position - camcorderMount.position;
-            if (lookTarget.sqrMagnitude > .001f)
-                camcorderMount.rotation = Quaternion.LookRotation(lookTarget, Vector3.up);
+            Vector3 toTarget = target.position - camcorderMount.position;
+            if (toTarget.sqrMagnitude > .001f)
+                camcorderMount.rotation = Quaternion.LookRotation(toTarget, Vector3.up);
 
-            cameraDistanceMeters = lookTarget.magnitude;
+            cameraDistanceMeters = toTarget.magnitude;
             float requestedFov = CalculateFramingFov(shot.fieldOfView, cameraDistanceMeters);
             // Snaps the zoom on the first frame, on a jump or on a shot change. Otherwise it eases
             // with frame-rate-independent exponential smoothing at rate zoomResponse.
