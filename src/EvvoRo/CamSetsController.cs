@@ -231,8 +231,7 @@ namespace EvvoRo
                 currentFieldOfView = Mathf.Lerp(currentFieldOfView, requestedFov,
                     1f - Mathf.Exp(-Mathf.Max(.01f, zoomResponse) * Time.unscaledDeltaTime));
             hasFraming = true;
-            float fov = currentFieldOfView;
-            fovField.SetValue(controls, fov);
+            fovField.SetValue(controls, currentFieldOfView);
             if (Time.unscaledTime >= nextFramingDiagnostic)
             {
                 nextFramingDiagnostic = Time.unscaledTime + 10f;
@@ -240,7 +239,7 @@ namespace EvvoRo
                     " progress=" + progressDistance.ToString("F1") +
                     " routeOffset=" + routeOffsetMeters.ToString("F1") +
                     " cameraDistance=" + cameraDistanceMeters.ToString("F1") +
-                    " fov=" + fov.ToString("F1") +
+                    " fov=" + currentFieldOfView.ToString("F1") +
                     " player=" + target.position + " camera=" + camcorderMount.position;
                 if (routeOffsetMeters > 40f)
                     Debug.LogWarning(message + " (player is far from the route_3 reference line)", this);
@@ -255,7 +254,7 @@ namespace EvvoRo
             {
                 spectator.transform.position = camcorder.CamPoint.position;
                 spectator.transform.rotation = camcorder.CamPoint.rotation;
-                spectator.fieldOfView = fov;
+                spectator.fieldOfView = currentFieldOfView;
             }
         }
 
