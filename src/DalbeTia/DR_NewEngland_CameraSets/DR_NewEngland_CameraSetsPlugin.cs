@@ -19,7 +19,7 @@ namespace DalbeTia.DR_NewEngland_CameraSets
     [Description("Built with MeatKit")]
     public sealed class DR_NewEngland_CameraSetsPlugin : BaseUnityPlugin
     {
-        internal static ManualLogSource Logger;
+        internal static new ManualLogSource Logger;
         private readonly static string BasePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         private float nextWarning;
         private bool requested, buttonDirty = true;
@@ -27,7 +27,7 @@ namespace DalbeTia.DR_NewEngland_CameraSets
         private EvvoRo.CamSetsController instance;
         private float nextCheck;
 
-        protected void Awake()
+        void Awake()
         {
             Logger = base.Logger;
             LoadAssets();
