@@ -13,7 +13,7 @@ using Xunit;
 public class JobTests
 {
     [Fact]
-    public void J1_AwakeRegistersTheFolderAndBundleWithOtherLoader()
+    public void AwakeRegistersTheFolderAndBundleWithOtherLoader()
     {
         OtherLoader.OtherLoader.DirectLoads.Clear();
         using (new World())
@@ -26,7 +26,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_WristButtonShowsTheStateAndGoesWithThePlugin()
+    public void WristButtonShowsTheStateAndGoesWithThePlugin()
     {
         using (var world = new World())
         {
@@ -43,7 +43,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_RigWaitsForItsItemThenIsPlacedOnceAndRemoved()
+    public void RigWaitsForItsItemThenIsPlacedOnceAndRemoved()
     {
         using (var world = new World())
         {
@@ -77,7 +77,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_ItemWithoutControllerIsRefusedAndTheRigFollowsTheScene()
+    public void ItemWithoutControllerIsRefusedAndTheRigFollowsTheScene()
     {
         using (var world = new World())
         {
@@ -101,7 +101,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_HeadIsProjectedOntoTheRoute()
+    public void HeadIsProjectedOntoTheRoute()
     {
         using (var world = new World())
         {
@@ -114,7 +114,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_NativeCamcorderIsMountedAndTheCameraTaken()
+    public void NativeCamcorderIsMountedAndTheCameraTaken()
     {
         using (var world = new World())
         {
@@ -134,7 +134,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_CamcorderFoundByDisplayNameAndSpectatorSettingsLayoutBound()
+    public void CamcorderFoundByDisplayNameAndSpectatorSettingsLayoutBound()
     {
         using (var world = new World(camcorder: false))
         {
@@ -151,7 +151,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_CameraFollowsTheShotsAndFlightsLookingAtTheHead()
+    public void CameraFollowsTheShotsAndFlightsLookingAtTheHead()
     {
         using (var world = new World())
         {
@@ -173,7 +173,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_HysteresisJumpsAndTheEndOfAFlight()
+    public void HysteresisJumpsAndTheEndOfAFlight()
     {
         using (var world = new World())
         {
@@ -196,7 +196,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_FovFramesTheHeadAndIsWrittenToTheGameAndCamera()
+    public void FovFramesTheHeadAndIsWrittenToTheGameAndCamera()
     {
         using (var world = new World())
         {
@@ -217,7 +217,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_FovClampedOrTheShotsOwnAndSteeringStopsWhenThePlayerTakesTheCamera()
+    public void FovClampedOrTheShotsOwnAndSteeringStopsWhenThePlayerTakesTheCamera()
     {
         using (var world = new World())
         {
@@ -237,7 +237,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_OffGivesThePlayersCameraBack()
+    public void OffGivesThePlayersCameraBack()
     {
         using (var world = new World())
         {
@@ -255,7 +255,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_SettingsAreLeftAloneOnceThePlayerTookTheCameraBack()
+    public void SettingsAreLeftAloneOnceThePlayerTookTheCameraBack()
     {
         using (var world = new World())
         {
@@ -270,7 +270,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_IntroIsSpawnedPastTheMarkerForItsLifetime()
+    public void IntroIsSpawnedPastTheMarkerForItsLifetime()
     {
         using (var world = new World())
         {
@@ -291,7 +291,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_NoIntroOnAJumpOrPastTheMarkerUntilReArmedBeforeTheStart()
+    public void NoIntroOnAJumpOrPastTheMarkerUntilReArmedBeforeTheStart()
     {
         using (var world = new World())
         {
@@ -327,7 +327,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_FramesAdvanceStretchedToThePlaybackDurationAcrossAtlases()
+    public void FramesAdvanceStretchedToThePlaybackDurationAcrossAtlases()
     {
         using (var world = new World())
         {
@@ -345,7 +345,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_WithoutFrameDurationsTheFirstFrameStays()
+    public void WithoutFrameDurationsTheFirstFrameStays()
     {
         using (var world = new World())
         {
@@ -357,7 +357,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_GizmosDrawShotPointsAndFlightPathsInWorldSpace()
+    public void GizmosDrawShotPointsAndFlightPathsInWorldSpace()
     {
         using (var world = new World())
         {
